@@ -77,7 +77,7 @@ namespace UnitTestProject1
             // The only thing that needs to be changed when running unit test
             // is the URL for the Test Test Data XML file.
 
-            m_Filename = "TestData\\RawTestData.xml";
+            m_Filename = "TestData/RawTestData.xml";
 
             m_sw.WriteLine("\n[{0}] - XML Document: {1}",m_strNow,m_Filename);
             m_sw.Flush();

@@ -43,7 +43,7 @@ namespace UnitTestProject1
             m_sw = arg_sw;
 
             // Run the app
-            _VTServiceProcess = Process.Start(@"C:\EVBEVAN\Training - C#\ArticleUIAutomation\DemoApp\bin\VT_Service.exe");
+            _VTServiceProcess = Process.Start(Environment.GetEnvironmentVariable("VT_SERVICE_EXE") ?? @"C:\EVBEVAN\Training - C#\ArticleUIAutomation\DemoApp\bin\VT_Service.exe");
 
             // Wait for UI to initialise
 
