@@ -63,6 +63,13 @@ namespace UnitTestProject1
 
 
         }
+
+        // Close the log after each test, so that the next test can open it again
+        [TestCleanup]
+        public void CloseLogFile()
+        {
+            m_sw?.Close();
+        }
         
         /// <summary>
         /// The data file path is relative, so it resolves against the test run's working directory.
@@ -94,10 +101,15 @@ namespace UnitTestProject1
             XmlReader reader1 = XmlReader.Create(m_Filename);
             m_sw.WriteLine("\n[{0}] - reader created", m_strNow);
             m_sw.Flush();
-            // The reader is closed only after Load returns. If Load throws, Close is never
-            // reached.
-            m_XMLDoc.Load(reader1);
-            reader1.Close();
+            // The reader is closed whether Load returns or throws.
+            try
+            {
+                m_XMLDoc.Load(reader1);
+            }
+            finally
+            {
+                reader1.Close();
+            }
 
             // Only the document's first child is kept here, and each test then looks up its own
             // node by name from the whole document instead.
@@ -175,8 +187,8 @@ namespace UnitTestProject1
                     // clear username and password
                     vtservice.Clear();
 
-                    // Each branch steps into the field's text node, so MoveToParent at the end of
-                    // the loop must bring the navigator back to the field before MoveToNext.
+                    // A branch steps into the field's text node, so MoveToParent at the end of the
+                    // loop brings the navigator back to the field before MoveToNext.
                     do
                     {
 
@@ -223,14 +235,16 @@ namespace UnitTestProject1
                         }
                         else
                         {
-                            // The loop still calls MoveToParent after this branch, which lifts the
-                            // navigator from the field up to the case. MoveToNext then continues
-                            // with the next case.
+                            // The navigator stays on the field, so MoveToNext continues with the
+                            // next field of the case.
                             m_sw.WriteLine("\n[{0}] - Unknown node",m_strNow);
                             m_sw.Flush();
                         }
-                        // Move back to Parent
-                        m_Navigator.MoveToParent();
+                        // Move back to Parent, where the branch stepped into a text node
+                        if (m_Navigator.NodeType == XPathNodeType.Text)
+                        {
+                            m_Navigator.MoveToParent();
+                        }
 
                     } while (m_Navigator.MoveToNext());
 
@@ -405,8 +419,11 @@ namespace UnitTestProject1
                             m_sw.WriteLine("\n[{0}] - Unknown node", m_strNow);
                             m_sw.Flush();
                         }
-                        // Move back to Parent
-                        m_Navigator.MoveToParent();
+                        // Move back to Parent, where the branch stepped into a text node
+                        if (m_Navigator.NodeType == XPathNodeType.Text)
+                        {
+                            m_Navigator.MoveToParent();
+                        }
 
                     } while (m_Navigator.MoveToNext());
 

@@ -67,6 +67,7 @@ namespace UnitTestProject1
                 // Every failure is written to the shared log before it is thrown, so the log shows
                 // why the test stopped.
                 LogEntry("VT_Service must be running");
+                Dispose();
                 throw new InvalidOperationException("VT_Service must be running");
             }
 
@@ -80,6 +81,7 @@ namespace UnitTestProject1
             if (_usernameTextBoxAutomationElement == null)
             {
                 LogEntry("Could not find username box");
+                Dispose();
                 throw new InvalidOperationException("Could not find username box");
             }
 
@@ -91,6 +93,7 @@ namespace UnitTestProject1
             if (_passwordTextBoxAutomationElement == null)
             {
                 LogEntry("Could not find password box");
+                Dispose();
                 throw new InvalidOperationException("Could not find password box");
             }
 
@@ -327,8 +330,8 @@ namespace UnitTestProject1
                         // the log line below still reports the value as set.
                         if (_ItemToSelectInRouteNoListBox.TryGetCurrentPattern(SelectionItemPattern.Pattern, out controlPattern))
                         {
-                            (controlPattern as SelectionItemPattern).AddToSelection();
                             (controlPattern as SelectionItemPattern).Select();
+                            (controlPattern as SelectionItemPattern).AddToSelection();
                         }
 
                         LogEntry("RouteNo value set to " + value.ToString());
@@ -479,8 +482,8 @@ namespace UnitTestProject1
         #region IDisposable members
         public void Dispose()
         {
-            // CloseMenu and FindMenu are not called by the tests shown, and neither is Dispose,
-            // because VTService is never put in a using block.
+            // CloseMenu and FindMenu are not called by the tests shown. Dispose is called only by
+            // the constructor when it fails, because VTService is never put in a using block.
             _VTServiceProcess.CloseMainWindow();
             _VTServiceProcess.Dispose();
         }

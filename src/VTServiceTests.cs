@@ -9,8 +9,8 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 namespace UnitTestProject1
 {
     /// <summary>
-    /// The jobs that PositiveLogonTest and ChooseServiceTest leave out, each through VTService and
-    /// the program that it starts, each ending the program with Exit.
+    /// What PositiveLogonTest and ChooseServiceTest leave out or can't check themselves, each
+    /// through VTService and the program that it starts, each ending the program with Exit.
     /// </summary>
     [TestClass]
     public class VTServiceTests
@@ -23,6 +23,8 @@ namespace UnitTestProject1
         {
             VTService vtservice = LogOn("jsmith");
 
+            // a route chosen before is replaced
+            vtservice.RouteNo = 0;
             vtservice.RouteNo = 1;
             vtservice.ServiceNo = 2;
 
@@ -33,6 +35,18 @@ namespace UnitTestProject1
             vtservice.GetInvokePattern(vtservice.GetSetServiceFrmButton("btnOK")).Invoke();
             vtservice.VTMainLaunched();
             vtservice.GetInvokePattern(vtservice.GetMainFrmButton("Exit")).Invoke();
+        }
+
+        [TestMethod]
+        public void PositiveLogonTestLogsOnEveryCase()
+        {
+            var unitTest1 = new UnitTest1();
+            unitTest1.PositiveLogonTest();
+            unitTest1.CloseLogFile();
+
+            // the first case has a field that the test doesn't know, the second case comes after it
+            string log = ReadLog();
+            StringAssert.Contains(log.Substring(log.LastIndexOf("] - C# UnitTestProject1 Launched")), "Username value set to mjones");
         }
 
         [TestMethod]
@@ -97,10 +111,13 @@ namespace UnitTestProject1
         [TestMethod]
         public void CreateLogFileAppendsItsHeader()
         {
-            new UnitTest1().CreateLogFile();
+            var unitTest1 = new UnitTest1();
+            unitTest1.CreateLogFile();
+            unitTest1.CloseLogFile();
             string before = ReadLog();
 
-            new UnitTest1().CreateLogFile();
+            unitTest1.CreateLogFile();
+            unitTest1.CloseLogFile();
             string after = ReadLog();
 
             StringAssert.StartsWith(after, before);
@@ -158,7 +175,7 @@ namespace UnitTestProject1
 
         private static string ReadLog()
         {
-            // the log file that UnitTest1 keeps open for writing
+            // the log file that UnitTest1 writes
             using (var reader = new StreamReader(new FileStream("C:\\EVBEVAN\\Logs\\UnitTestProject1.txt", FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             {
                 return reader.ReadToEnd();

@@ -229,8 +229,15 @@ namespace VT_Service
                         m_UiThread.BeginInvoke(click);
                     }
                     break;
-                case "Select":
                 case "AddToSelection":
+                    // these lists hold one choice, so another item can't be added to a chosen one
+                    var choice = (Tuple<ListControl, int>)element;
+                    if (choice.Item1.SelectedIndex >= 0 && choice.Item1.SelectedIndex != choice.Item2)
+                    {
+                        throw new InvalidOperationException("The list holds one choice only");
+                    }
+                    goto case "Select";
+                case "Select":
                     var part = (Tuple<ListControl, int>)element;
                     part.Item1.SelectedIndex = part.Item2;
                     break;
