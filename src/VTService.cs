@@ -400,7 +400,7 @@ namespace UnitTestProject1
             if (argBtnName != "btnOK" && argBtnName != "btnCancel")
             {
                 LogEntry("Only valid buttons are OK and Cancel");
-                throw new InvalidOperationException("Only valid buttons are  OK and Cancel");
+                throw new InvalidOperationException("Only valid buttons are OK and Cancel");
             }
 
 
