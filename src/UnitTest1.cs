@@ -98,17 +98,17 @@ namespace UnitTestProject1
 
             // Load XML File Raw Data into Document
 
-            XmlReader reader1 = XmlReader.Create(m_Filename);
+            XmlReader reader = XmlReader.Create(m_Filename);
             m_sw.WriteLine("\n[{0}] - reader created", m_strNow);
             m_sw.Flush();
             // The reader is closed whether Load returns or throws.
             try
             {
-                m_XMLDoc.Load(reader1);
+                m_XMLDoc.Load(reader);
             }
             finally
             {
-                reader1.Close();
+                reader.Close();
             }
 
             // Only the document's first child is kept here, and each test then looks up its own
@@ -147,18 +147,17 @@ namespace UnitTestProject1
 
 
             // Navigator for Logon section
-            String m_Test_Args = "//" + m_MethodBase.Name;
-            // This is a local that hides the field of the same name. SelectSingleNode returns the
-            // first match in document order, or null if none matches, in which case the next line
-            // throws.
-            XmlNode m_Node = m_XMLDoc.SelectSingleNode(m_Test_Args);
+            String testDataXPath = "//" + m_MethodBase.Name;
+            // SelectSingleNode returns the first match in document order, or null if none matches,
+            // in which case the next line throws.
+            XmlNode testDataNode = m_XMLDoc.SelectSingleNode(testDataXPath);
 
             // procee with children
 
-            if (m_Node.HasChildNodes)
+            if (testDataNode.HasChildNodes)
             {
                 // Create a navigator
-                m_Navigator = m_Node.CreateNavigator();
+                m_Navigator = testDataNode.CreateNavigator();
 
                 // Move to the first test case
                 m_Navigator.MoveToFirstChild();
@@ -288,17 +287,17 @@ namespace UnitTestProject1
 
 
             // Navigator for ChooseService section
-            String m_Test_Args = "//" + m_MethodBase.Name;
+            String testDataXPath = "//" + m_MethodBase.Name;
             // The data file must contain a node named after this method. A missing node makes the
             // next line throw.
-            XmlNode m_Node = m_XMLDoc.SelectSingleNode(m_Test_Args);
+            XmlNode testDataNode = m_XMLDoc.SelectSingleNode(testDataXPath);
 
             // procee with children
 
-            if (m_Node.HasChildNodes)
+            if (testDataNode.HasChildNodes)
             {
                 // Create a navigator
-                m_Navigator = m_Node.CreateNavigator();
+                m_Navigator = testDataNode.CreateNavigator();
 
                 // Move to the first test case
                 m_Navigator.MoveToFirstChild();

@@ -281,7 +281,7 @@ namespace UnitTestProject1
         // Added: To access Logon form, LogOn and Exit buttons
         public AutomationElement GetLogOnFrmButton(string argBtnName)
         {
-            AutomationElement _AE2;
+            AutomationElement button;
 
             // Only these AutomationIds are accepted, so a misspelt name fails at once instead of
             // after a search.
@@ -292,15 +292,15 @@ namespace UnitTestProject1
             }
 
 
-            _AE2 = _VTServiceAutomationElement.FindFirst(TreeScope.Descendants,
+            button = _VTServiceAutomationElement.FindFirst(TreeScope.Descendants,
                       new PropertyCondition(AutomationElement.AutomationIdProperty,
                       argBtnName));
-            if (_AE2 == null)
+            if (button == null)
             {
                 LogEntry("Could not find button corresponding to " + argBtnName);
                 throw new InvalidOperationException("Could not find button corresponding to " + argBtnName);
             }
-            return _AE2;
+            return button;
 
         }
 
@@ -319,7 +319,7 @@ namespace UnitTestProject1
                 {
                     try
                     {
-                        AutomationElement value1;
+                        AutomationElement comboItem;
                         // The value is a zero-based index. An index of the item count or more, or
                         // a negative one, throws, and the catch below turns that into
                         // InvalidOperationException.
@@ -336,9 +336,9 @@ namespace UnitTestProject1
 
                         LogEntry("RouteNo value set to " + value.ToString());
                         // Cache the cached element in the cache property of route name combo
-                        value1 = _RouteNameComboAutomationElement.CachedChildren[Convert.ToInt32(value)];
-                        LogEntry("Route name set to " + value1.Cached.Name);
-                        Select(value1);
+                        comboItem = _RouteNameComboAutomationElement.CachedChildren[Convert.ToInt32(value)];
+                        LogEntry("Route name set to " + comboItem.Cached.Name);
+                        Select(comboItem);
                         // cache service name combo so that we can set service
                         _ServiceComboAutomationElement = CachePropertiesWithScope(_VTSetServiceAutomationElement.FindFirst(TreeScope.Descendants,
                                       new PropertyCondition(AutomationElement.AutomationIdProperty, "cmbService")));
@@ -378,9 +378,9 @@ namespace UnitTestProject1
                 // Unlike RouteNo, this setter has no null check or catch. If RouteNo was not set
                 // first, this line throws NullReferenceException, and an index out of range throws
                 // as well.
-                AutomationElement value1 = _ServiceComboAutomationElement.CachedChildren[Convert.ToInt32(value.ToString())];
-                LogEntry("Service name set to " + value1.Cached.Name);
-                Select(value1);
+                AutomationElement comboItem = _ServiceComboAutomationElement.CachedChildren[Convert.ToInt32(value.ToString())];
+                LogEntry("Service name set to " + comboItem.Cached.Name);
+                Select(comboItem);
 
 
 
@@ -394,7 +394,7 @@ namespace UnitTestProject1
         // Added: To access SetService form, OK and Cancel buttons
         public AutomationElement GetSetServiceFrmButton(string argBtnName)
         {
-            AutomationElement _AE2;
+            AutomationElement button;
 
             // These are AutomationIds, such as btnOK, not the captions on the buttons.
             if (argBtnName != "btnOK" && argBtnName != "btnCancel")
@@ -404,21 +404,21 @@ namespace UnitTestProject1
             }
 
 
-            _AE2 = _VTSetServiceAutomationElement.FindFirst(TreeScope.Descendants,
+            button = _VTSetServiceAutomationElement.FindFirst(TreeScope.Descendants,
                       new PropertyCondition(AutomationElement.AutomationIdProperty,
                       argBtnName));
-            if (_AE2 == null)
+            if (button == null)
             {
                 LogEntry("Could not find button corresponding to " + argBtnName);
                 throw new InvalidOperationException("Could not find button corresponding to " + argBtnName);
             }
-            return _AE2;
+            return button;
 
         }
         // Added: To access Main form, Logout and Exit buttons
         public AutomationElement GetMainFrmButton(string argBtnName)
         {
-            AutomationElement _AE2;
+            AutomationElement button;
 
             // Only the Logout and Exit AutomationIds are allowed on the main form.
             if (argBtnName != "Logout" && argBtnName != "Exit")
@@ -428,15 +428,15 @@ namespace UnitTestProject1
             }
 
 
-            _AE2 = _VTMainAutomationElement.FindFirst(TreeScope.Descendants,
+            button = _VTMainAutomationElement.FindFirst(TreeScope.Descendants,
                       new PropertyCondition(AutomationElement.AutomationIdProperty,
                       argBtnName));
-            if (_AE2 == null)
+            if (button == null)
             {
                 LogEntry("Could not find button corresponding to " + argBtnName);
                 throw new InvalidOperationException("Could not find button corresponding to " + argBtnName);
             }
-            return _AE2;
+            return button;
 
         }
 
@@ -498,25 +498,25 @@ namespace UnitTestProject1
         #endregion
 
         /// <summary>
-        /// A menu name that is not found makes fileMenu null, so the code throws inside the try.
+        /// A menu name that is not found makes parentMenu null, so the code throws inside the try.
         /// The catch then searches again, gets null, and puts an empty element into the message.
         /// </summary>
         private ExpandCollapsePattern FindMenu(VTServiceMenu menu)
         {
             try
             {
-                AutomationElement fileMenu = this._VTMainAutomationElement.FindFirst(TreeScope.Descendants,
+                AutomationElement parentMenu = this._VTMainAutomationElement.FindFirst(TreeScope.Descendants,
                  new PropertyCondition(AutomationElement.NameProperty, menu.ToString()));
-                LogEntry("Menu Element " + fileMenu.ToString());
-                string patternsS = fileMenu.GetSupportedPatterns().ToString();
+                LogEntry("Menu Element " + parentMenu.ToString());
+                string patternsS = parentMenu.GetSupportedPatterns().ToString();
 
-                AutomationPattern[] patterns = fileMenu.GetSupportedPatterns();
+                AutomationPattern[] patterns = parentMenu.GetSupportedPatterns();
                 // These reads are only logged for inspection. patterns[0] throws if the element
                 // supports no patterns.
                 string progName = patterns[0].ProgrammaticName;
                 string progID = patterns[0].Id.ToString();
                 string progobj = patterns[0].ToString();
-                var expandMenu = fileMenu.GetCurrentPattern(ExpandCollapsePattern.Pattern) as ExpandCollapsePattern;
+                var expandMenu = parentMenu.GetCurrentPattern(ExpandCollapsePattern.Pattern) as ExpandCollapsePattern;
                 return expandMenu;
             }
             catch (Exception ex)
@@ -532,20 +532,20 @@ namespace UnitTestProject1
         public InvokePattern GetInvokeMenuPattern(VTServiceMenu menu)
         {
             // parent menu
-            AutomationElement fileMenu = this._VTMainAutomationElement.FindFirst(TreeScope.Descendants,
+            AutomationElement parentMenu = this._VTMainAutomationElement.FindFirst(TreeScope.Descendants,
                 new PropertyCondition(AutomationElement.NameProperty, menu.ToString()));
-            // fileMenu is null when no element has the menu's name, and then this line throws
+            // parentMenu is null when no element has the menu's name, and then this line throws
             // NullReferenceException.
-            LogEntry("Menu Element " + fileMenu.ToString());
-            string patternsS = fileMenu.GetSupportedPatterns().ToString();
+            LogEntry("Menu Element " + parentMenu.ToString());
+            string patternsS = parentMenu.GetSupportedPatterns().ToString();
 
-            AutomationPattern[] patterns = fileMenu.GetSupportedPatterns();
+            AutomationPattern[] patterns = parentMenu.GetSupportedPatterns();
             string progName = patterns[0].ProgrammaticName;
             string progID = patterns[0].Id.ToString();
             string progobj = patterns[0].ToString();
             // This returns null if the menu item does not support invoke, and OpenMenu then
             // throws.
-            var invokeMenu = fileMenu.GetCurrentPattern(InvokePattern.Pattern) as InvokePattern;
+            var invokeMenu = parentMenu.GetCurrentPattern(InvokePattern.Pattern) as InvokePattern;
             return invokeMenu;
         }
 
@@ -600,11 +600,11 @@ namespace UnitTestProject1
         // LogEntry
         public void LogEntry(string arg_LogStr)
         {
-            string m_strNow;
-            m_strNow = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+            string strNow;
+            strNow = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             // This writes to the same writer the test class owns. The writer is never disposed
             // here, because the test class still uses it.
-            m_sw.WriteLine("[{0}] - {1}", m_strNow, arg_LogStr);
+            m_sw.WriteLine("[{0}] - {1}", strNow, arg_LogStr);
             m_sw.Flush();
         }
     }
