@@ -508,16 +508,7 @@ namespace UnitTestProject1
                 AutomationElement parentMenu = this._VTMainAutomationElement.FindFirst(TreeScope.Descendants,
                  new PropertyCondition(AutomationElement.NameProperty, menu.ToString()));
                 LogEntry("Menu Element " + parentMenu.ToString());
-                string patternsS = parentMenu.GetSupportedPatterns().ToString();
-
-                AutomationPattern[] patterns = parentMenu.GetSupportedPatterns();
-                // These reads are only logged for inspection. patterns[0] throws if the element
-                // supports no patterns.
-                string progName = patterns[0].ProgrammaticName;
-                string progID = patterns[0].Id.ToString();
-                string progobj = patterns[0].ToString();
-                var expandMenu = parentMenu.GetCurrentPattern(ExpandCollapsePattern.Pattern) as ExpandCollapsePattern;
-                return expandMenu;
+                return parentMenu.GetCurrentPattern(ExpandCollapsePattern.Pattern) as ExpandCollapsePattern;
             }
             catch (Exception ex)
             {
@@ -537,16 +528,9 @@ namespace UnitTestProject1
             // parentMenu is null when no element has the menu's name, and then this line throws
             // NullReferenceException.
             LogEntry("Menu Element " + parentMenu.ToString());
-            string patternsS = parentMenu.GetSupportedPatterns().ToString();
-
-            AutomationPattern[] patterns = parentMenu.GetSupportedPatterns();
-            string progName = patterns[0].ProgrammaticName;
-            string progID = patterns[0].Id.ToString();
-            string progobj = patterns[0].ToString();
             // This returns null if the menu item does not support invoke, and OpenMenu then
             // throws.
-            var invokeMenu = parentMenu.GetCurrentPattern(InvokePattern.Pattern) as InvokePattern;
-            return invokeMenu;
+            return parentMenu.GetCurrentPattern(InvokePattern.Pattern) as InvokePattern;
         }
 
         // cache a control containing a list to interrogate it efficiently

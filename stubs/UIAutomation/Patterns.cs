@@ -6,16 +6,10 @@ namespace System.Windows.Automation
     {
         internal readonly Func<AutomationElement, object> _Create;
 
-        internal AutomationPattern(int id, string name, Func<AutomationElement, object> create)
+        internal AutomationPattern(Func<AutomationElement, object> create)
         {
-            Id = id;
-            ProgrammaticName = name + "Pattern";
             _Create = create;
         }
-
-        public string ProgrammaticName { get; private set; }
-
-        public int Id { get; private set; }
 
         // the pattern that the program calls by this name
         internal static AutomationPattern Named(string name)
@@ -44,7 +38,7 @@ namespace System.Windows.Automation
 
     public sealed class ValuePattern : BasePattern
     {
-        public static readonly AutomationPattern Pattern = new AutomationPattern(1, "Value", e => new ValuePattern(e));
+        public static readonly AutomationPattern Pattern = new AutomationPattern(e => new ValuePattern(e));
 
         private ValuePattern(AutomationElement element)
             : base(element)
@@ -59,7 +53,7 @@ namespace System.Windows.Automation
 
     public sealed class InvokePattern : BasePattern
     {
-        public static readonly AutomationPattern Pattern = new AutomationPattern(2, "Invoke", e => new InvokePattern(e));
+        public static readonly AutomationPattern Pattern = new AutomationPattern(e => new InvokePattern(e));
 
         private InvokePattern(AutomationElement element)
             : base(element)
@@ -74,7 +68,7 @@ namespace System.Windows.Automation
 
     public sealed class SelectionItemPattern : BasePattern
     {
-        public static readonly AutomationPattern Pattern = new AutomationPattern(3, "SelectionItem", e => new SelectionItemPattern(e));
+        public static readonly AutomationPattern Pattern = new AutomationPattern(e => new SelectionItemPattern(e));
 
         private SelectionItemPattern(AutomationElement element)
             : base(element)
@@ -94,7 +88,7 @@ namespace System.Windows.Automation
 
     public sealed class ExpandCollapsePattern : BasePattern
     {
-        public static readonly AutomationPattern Pattern = new AutomationPattern(4, "ExpandCollapse", e => new ExpandCollapsePattern(e));
+        public static readonly AutomationPattern Pattern = new AutomationPattern(e => new ExpandCollapsePattern(e));
 
         private ExpandCollapsePattern(AutomationElement element)
             : base(element)

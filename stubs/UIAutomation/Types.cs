@@ -29,8 +29,6 @@ namespace System.Windows.Automation
         public static readonly ControlType List = Named("List");
         public static readonly ControlType ListItem = Named("ListItem");
 
-        public string ProgrammaticName { get; private set; }
-
         // one instance a name, so that types compare by reference
         internal static ControlType Named(string name)
         {
@@ -38,7 +36,7 @@ namespace System.Windows.Automation
             {
                 if (!_Types.ContainsKey(name))
                 {
-                    _Types[name] = new ControlType { ProgrammaticName = "ControlType." + name };
+                    _Types[name] = new ControlType();
                 }
                 return _Types[name];
             }
