@@ -278,7 +278,7 @@ namespace UnitTestProject1
 
         }
 
-        // Added: To access Logon form, LogOn and Exit buttons
+        // To access Logon form, LogOn and Exit buttons
         public AutomationElement GetLogOnFrmButton(string argBtnName)
         {
             AutomationElement button;
@@ -391,7 +391,7 @@ namespace UnitTestProject1
 
         }
 
-        // Added: To access SetService form, OK and Cancel buttons
+        // To access SetService form, OK and Cancel buttons
         public AutomationElement GetSetServiceFrmButton(string argBtnName)
         {
             AutomationElement button;
@@ -415,7 +415,7 @@ namespace UnitTestProject1
             return button;
 
         }
-        // Added: To access Main form, Logout and Exit buttons
+        // To access Main form, Logout and Exit buttons
         public AutomationElement GetMainFrmButton(string argBtnName)
         {
             AutomationElement button;
@@ -482,8 +482,8 @@ namespace UnitTestProject1
         #region IDisposable members
         public void Dispose()
         {
-            // CloseMenu and FindMenu are not called by the tests shown. Dispose is called only by
-            // the constructor when it fails, because VTService is never put in a using block.
+            // Dispose is called only by the constructor when it fails, because VTService is never
+            // put in a using block.
             _VTServiceProcess.CloseMainWindow();
             _VTServiceProcess.Dispose();
         }
